@@ -163,7 +163,7 @@ namespace Clipboarder
             string Localized;
             try
             {
-                Localized = (string)jsNewSize.GetType().InvokeMember("", BindingFlags.InvokeMethod, null, jsLocalized, new Object[] { Name });
+                Localized = (string)jsLocalized.GetType().InvokeMember("", BindingFlags.InvokeMethod, null, jsLocalized, new Object[] { Name });
             }
             catch (Exception Exc) { Localized = "Error: " + Name + ": " + Exc.Message; }
             if (Localized != null)
