@@ -84,6 +84,22 @@ namespace Clipboarder.Tests
         }
 
         [Fact]
+        public void AnotherScriptVersionShowsAWarningAndGoesOn()
+        {
+            string warning = null;
+            Timer close = new Timer { Interval = 500 };
+            close.Tick += (sender, e) => { if (Application.OpenForms.Count > 0) { warning = Application.OpenForms[0].Text; Application.OpenForms[0].Close(); } };
+            close.Start();
+            using (ClipboarderNet210 clipboarder = new ClipboarderNet210())
+            {
+                clipboarder.CheckVersion(209);
+                close.Stop();
+                clipboarder.Init(NewSize, new LocalizeFunction(), WriteSetting, "/gadget");
+            }
+            Assert.Equal("Clipboarder", warning);
+        }
+
+        [Fact]
         public void CancellingTheSoundFileDialogKeepsThePath()
         {
             Timer cancel = new Timer { Interval = 500 };
