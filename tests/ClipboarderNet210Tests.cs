@@ -83,28 +83,42 @@ namespace Clipboarder.Tests
             Assert.Equal("Error: Title: " + new TargetInvocationException(null).Message, settings["Title"]);
         }
 
+        string ClosedFormTitle;
+
+        // Started before a modal call, it ticks inside the call's loop and closes the open form,
+        // as a user's Cancel would.
+        Timer StartClosingTheOpenForm()
+        {
+            Timer close = new Timer { Interval = 500 };
+            close.Tick += (sender, e) =>
+            {
+                if (Application.OpenForms.Count > 0)
+                {
+                    ClosedFormTitle = Application.OpenForms[0].Text;
+                    Application.OpenForms[0].Close();
+                }
+            };
+            close.Start();
+            return close;
+        }
+
         [Fact]
         public void AnotherScriptVersionShowsAWarningAndGoesOn()
         {
-            string warning = null;
-            Timer close = new Timer { Interval = 500 };
-            close.Tick += (sender, e) => { if (Application.OpenForms.Count > 0) { warning = Application.OpenForms[0].Text; Application.OpenForms[0].Close(); } };
-            close.Start();
+            Timer close = StartClosingTheOpenForm();
             using (ClipboarderNet210 clipboarder = new ClipboarderNet210())
             {
                 clipboarder.CheckVersion(209);
                 close.Stop();
                 clipboarder.Init(NewSize, new LocalizeFunction(), WriteSetting, "/gadget");
             }
-            Assert.Equal("Clipboarder", warning);
+            Assert.Equal("Clipboarder", ClosedFormTitle);
         }
 
         [Fact]
         public void CancellingTheSoundFileDialogKeepsThePath()
         {
-            Timer cancel = new Timer { Interval = 500 };
-            cancel.Tick += (sender, e) => { if (Application.OpenForms.Count > 0) Application.OpenForms[0].Close(); };
-            cancel.Start();
+            Timer cancel = StartClosingTheOpenForm();
             Assert.Equal("/gadget/sound.wav", new ClipboarderNet210().GetSoundFile("/gadget/sound.wav", "Sound"));
             cancel.Stop();
         }
