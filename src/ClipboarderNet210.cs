@@ -93,13 +93,16 @@ namespace Clipboarder
         /// </summary>
         public string GetSoundFile(string SoundFile, string SoundFileTitle)
         {
-            OpenFileDialog OpenSoundFileDialog = new OpenFileDialog();
-            OpenSoundFileDialog.InitialDirectory = Path.GetDirectoryName(SoundFile);
-            OpenSoundFileDialog.Filter = "*.wav|*.wav|*.*|*.*";
-            OpenSoundFileDialog.RestoreDirectory = true;
-            OpenSoundFileDialog.Title = SoundFileTitle;
-            if (OpenSoundFileDialog.ShowDialog() == DialogResult.OK)
-                return OpenSoundFileDialog.FileName;
+            using (OpenFileDialog OpenSoundFileDialog = new OpenFileDialog())
+            {
+                // An empty path has no directory, and the dialog then opens in its default one.
+                OpenSoundFileDialog.InitialDirectory = string.IsNullOrEmpty(SoundFile) ? null : Path.GetDirectoryName(SoundFile);
+                OpenSoundFileDialog.Filter = "*.wav|*.wav|*.*|*.*";
+                OpenSoundFileDialog.RestoreDirectory = true;
+                OpenSoundFileDialog.Title = SoundFileTitle;
+                if (OpenSoundFileDialog.ShowDialog() == DialogResult.OK)
+                    return OpenSoundFileDialog.FileName;
+            }
             return SoundFile;
         }
 

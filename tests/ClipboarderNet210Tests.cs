@@ -115,11 +115,13 @@ namespace Clipboarder.Tests
             Assert.Equal("Clipboarder", ClosedFormTitle);
         }
 
-        [Fact]
-        public void CancellingTheSoundFileDialogKeepsThePath()
+        [Theory]
+        [InlineData("/gadget/sound.wav")]
+        [InlineData("")]
+        public void CancellingTheSoundFileDialogKeepsThePath(string soundFile)
         {
             Timer cancel = StartClosingTheOpenForm();
-            Assert.Equal("/gadget/sound.wav", new ClipboarderNet210().GetSoundFile("/gadget/sound.wav", "Sound"));
+            Assert.Equal(soundFile, new ClipboarderNet210().GetSoundFile(soundFile, "Sound"));
             cancel.Stop();
         }
     }
