@@ -20,11 +20,11 @@ namespace Clipboarder
         /// The native handle is declared as long for both architectures, so one field can hold it
         /// either way.
         /// </summary>
-        [DllImport(NativeDLL32, CharSet = CharSet.Unicode)] static extern long CreateNative32(NewSizeProc Proc1, LocalizedProc Proc2, WriteSettingProc Proc3, string GadgetPath);
+        [DllImport(NativeDLL32, CharSet = CharSet.Unicode)] static extern long CreateNative32(NewSizeProc NewSizeCallback, LocalizedProc LocalizedCallback, WriteSettingProc WriteSettingCallback, string GadgetPath);
         [DllImport(NativeDLL32)] static extern void ReleaseNative32(long Pointer);
         [DllImport(NativeDLL32)] static extern void CheckVersionNative32(int Version);
         [DllImport(NativeDLL32, CharSet = CharSet.Unicode)] static extern void SetSettingsNative32(long Pointer, int PrevVersion, bool UseHotkeys, int HotKeyModifer1, int HotKey1, int HotKeyModifer2, int HotKey2, int MaxContents, int FixedVisibleContents, bool UseGlass, bool UseAnimation, bool UseNumpadHotkey, bool UseForeground, string UseSave, bool UseSound, string SoundFile, string Browser, bool MonitoringClipboard);
-        [DllImport(NativeDLL64, CharSet = CharSet.Unicode)] static extern long CreateNative64(NewSizeProc Proc1, LocalizedProc Proc2, WriteSettingProc Proc3, string GadgetPath);
+        [DllImport(NativeDLL64, CharSet = CharSet.Unicode)] static extern long CreateNative64(NewSizeProc NewSizeCallback, LocalizedProc LocalizedCallback, WriteSettingProc WriteSettingCallback, string GadgetPath);
         [DllImport(NativeDLL64)] static extern void ReleaseNative64(long Pointer);
         [DllImport(NativeDLL64)] static extern void CheckVersionNative64(int Version);
         [DllImport(NativeDLL64, CharSet = CharSet.Unicode)] static extern void SetSettingsNative64(long Pointer, int PrevVersion, bool UseHotkeys, int HotKeyModifer1, int HotKey1, int HotKeyModifer2, int HotKey2, int MaxContents, int FixedVisibleContents, bool UseGlass, bool UseAnimation, bool UseNumpadHotkey, bool UseForeground, string UseSave, bool UseSound, string SoundFile, string Browser, bool MonitoringClipboard);
